@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using std;
 
@@ -67,7 +69,16 @@ public partial class MainForm : Form
 		if (userName.Length != 0)
 		{
 			textBoxUserName.Text = userName;
-			textBoxUserPassword.Text = getConfigValue(PASSWORD);
+			string password = getConfigValue(PASSWORD);
+			try
+			{
+				password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(password), null, DataProtectionScope.CurrentUser));
+			}
+			catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
+			{
+				// kept in plain text before it was protected for this Windows user
+			}
+			textBoxUserPassword.Text = password;
 			radioButtonVPNType[int.Parse(getConfigValue("VPNTYPE"))].Checked = true;
 			comboBoxServer.SelectedValue = int.Parse(getConfigValue("SERVER"));
 			checkBoxDefaultSaveData.Checked = true;
@@ -82,7 +93,7 @@ public partial class MainForm : Form
 		int server = (int)comboBoxServer.SelectedValue;
 		bool save = checkBoxDefaultSaveData.Checked;
 		setConfigValue(USERNAME, save ? textBoxUserName.Text : "");
-		setConfigValue(PASSWORD, save ? textBoxUserPassword.Text : "");
+		setConfigValue(PASSWORD, save ? Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(textBoxUserPassword.Text), null, DataProtectionScope.CurrentUser)) : "");
 		setConfigValue("VPNTYPE", save ? vpnType.ToString() : "");
 		setConfigValue("SERVER", save ? server.ToString() : "");
 		bm userName = default(bm);

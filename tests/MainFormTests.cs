@@ -116,6 +116,7 @@ public class MainFormTests : IDisposable
 	{
 		ServerData server = connect(2, 1, "bob", "pa ss", true);
 		form.Dispose();
+		Assert.DoesNotContain("pa ss", File.ReadAllText(beside("UserInfo.ini")));
 		using (MainForm restored = newMainForm())
 		{
 			Assert.Equal("bob", field<TextBox>(restored, "textBoxUserName").Text);
@@ -134,6 +135,11 @@ public class MainFormTests : IDisposable
 			Assert.Equal("", field<TextBox>(empty, "textBoxUserName").Text);
 			Assert.Equal("", field<TextBox>(empty, "textBoxUserPassword").Text);
 			Assert.False(field<CheckBox>(empty, "checkBoxDefaultSaveData").Checked);
+		}
+		File.WriteAllText(beside("UserInfo.ini"), "USERNAME=bob\r\nPASSWORD=pa ss\r\nVPNTYPE=0\r\nSERVER=0\r\n");
+		using (MainForm keptInPlainText = newMainForm())
+		{
+			Assert.Equal("pa ss", field<TextBox>(keptInPlainText, "textBoxUserPassword").Text);
 		}
 	}
 
