@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using std;
 
 // The native phone book: the server list beside the program ("name,host" a line) and the RAS connection dialled from it.
@@ -52,6 +53,12 @@ internal static partial class Module1
 		}
 	}
 
+	// one argument of a Windows command line, quoted so that it is read back as it is
+	private static string quote(string argument)
+	{
+		return "\"" + Regex.Replace(Regex.Replace(argument, "(\\\\*)\"", "$1$1\\\""), "\\\\+$", "$0$0") + "\"";
+	}
+
 	// PhoneBook::getServerCount()
 	internal unsafe static int amg(PhoneBook* _this)
 	{
@@ -69,7 +76,7 @@ internal static partial class Module1
 	{
 		string pbk = besideProgram("Ixrovex.pbk");
 		File.WriteAllText(pbk, "[Ixrovex]\r\nMEDIA=rastapi\r\nType=2\r\nPhoneNumber=" + serverList()[server].Split(',')[1].Trim() + "\r\nVpnStrategy=" + vpnStrategies[vpnType] + "\r\n");
-		_this->connected = ((run("rasdial", "Ixrovex \"" + c_str(userName) + "\" \"" + c_str(password) + "\" /PHONEBOOK:\"" + pbk + "\"", out string _) == 0) ? 1 : 0);
+		_this->connected = ((run("rasdial", "Ixrovex " + quote(c_str(userName)) + " " + quote(c_str(password)) + " /PHONEBOOK:\"" + pbk + "\"", out string _) == 0) ? 1 : 0);
 		return _this->connected;
 	}
 

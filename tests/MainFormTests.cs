@@ -82,7 +82,7 @@ public class MainFormTests : IDisposable
 	[Fact]
 	public void ConnectDialsTheChosenServerWithTheChosenType()
 	{
-		ServerData server = connect(1, 2, "alice", "secret", false);
+		ServerData server = connect(1, 2, "alice", "se\"cret", false);
 		Assert.Equal(field<string>(form, "CONNECTED"), status());
 		Assert.True(field<Button>(form, "buttonStop").Enabled);
 		Assert.False(field<Button>(form, "buttonStart").Enabled);
