@@ -76,7 +76,7 @@ public partial class MainForm : Form
 			}
 			catch (Exception ex) when (ex is FormatException || ex is CryptographicException)
 			{
-				// kept in plain text before it was protected for this Windows user
+				// kept in plain text before it was protected, or protected for another Windows user: used as it is
 			}
 			textBoxUserPassword.Text = password;
 			radioButtonVPNType[int.Parse(getConfigValue("VPNTYPE"))].Checked = true;
