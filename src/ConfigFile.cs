@@ -6,13 +6,13 @@ using std;
 // The native user info file: "key=value" lines in the file named by fileName, beside the program.
 internal struct ConfigFile
 {
-	internal bm fileName;
+	internal basic_string fileName;
 }
 
 internal static partial class Module1
 {
 	// ConfigFile::getValue(std::string): empty when the key or the file is absent
-	internal unsafe static bm* getValue(ConfigFile* _this, bm* result, bm* key)
+	internal unsafe static basic_string* getValue(ConfigFile* _this, basic_string* result, basic_string* key)
 	{
 		string path = besideProgram(c_str(&_this->fileName));
 		string prefix = c_str(key) + "=";
@@ -21,7 +21,7 @@ internal static partial class Module1
 	}
 
 	// ConfigFile::setValue(std::string, std::string): keeps the other lines
-	internal unsafe static void setValue(ConfigFile* _this, bm* key, bm* value)
+	internal unsafe static void setValue(ConfigFile* _this, basic_string* key, basic_string* value)
 	{
 		string path = besideProgram(c_str(&_this->fileName));
 		string prefix = c_str(key) + "=";

@@ -40,27 +40,27 @@ public partial class MainForm : Form
 		ArrayList arrayList = new ArrayList();
 		foreach (int index in initRandomList(serverSize))
 		{
-			bm name = default(bm);
-			arrayList.Add(new ServerData(Module1.c_str(Module1.serverName(pb, &name, index)), index));
+			basic_string name = default(basic_string);
+			arrayList.Add(new ServerData(Module1.c_str(Module1.getServerName(pb, &name, index)), index));
 		}
 		return arrayList;
 	}
 
 	private unsafe string getConfigValue(string key)
 	{
-		bm bmKey = default(bm);
-		bm bmValue = default(bm);
-		MarshalString(key, &bmKey);
-		return Module1.c_str(Module1.getValue(configFile, &bmValue, &bmKey));
+		basic_string keyString = default(basic_string);
+		basic_string valueString = default(basic_string);
+		MarshalString(key, &keyString);
+		return Module1.c_str(Module1.getValue(configFile, &valueString, &keyString));
 	}
 
 	private unsafe void setConfigValue(string key, string value)
 	{
-		bm bmKey = default(bm);
-		bm bmValue = default(bm);
-		MarshalString(key, &bmKey);
-		MarshalString(value, &bmValue);
-		Module1.setValue(configFile, &bmKey, &bmValue);
+		basic_string keyString = default(basic_string);
+		basic_string valueString = default(basic_string);
+		MarshalString(key, &keyString);
+		MarshalString(value, &valueString);
+		Module1.setValue(configFile, &keyString, &valueString);
 	}
 
 	private void MainForm_Load(object A_0, EventArgs A_1)
@@ -96,8 +96,8 @@ public partial class MainForm : Form
 		setConfigValue(PASSWORD, save ? Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(textBoxUserPassword.Text), null, DataProtectionScope.CurrentUser)) : "");
 		setConfigValue("VPNTYPE", save ? vpnType.ToString() : "");
 		setConfigValue("SERVER", save ? server.ToString() : "");
-		bm userName = default(bm);
-		bm password = default(bm);
+		basic_string userName = default(basic_string);
+		basic_string password = default(basic_string);
 		MarshalString(textBoxUserName.Text, &userName);
 		MarshalString(textBoxUserPassword.Text, &password);
 		if (Module1.dial(pb, vpnType, server, &userName, &password) == 0)

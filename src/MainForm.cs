@@ -94,7 +94,7 @@ public partial class MainForm : Form
 
 	private unsafe void releaseConnection()
 	{
-		Module1.amb(pb);
+		Module1.hangUp(pb);
 	}
 
 	private unsafe void InitializeComponent()
@@ -103,7 +103,7 @@ public partial class MainForm : Form
 		vpnTypeSize = vpnTypeObjectArray.Length;
 		Assembly executingAssembly = Assembly.GetExecutingAssembly();
 		ResourceManager resourceManager = new ResourceManager(executingAssembly.GetName().Name + ".Resource", executingAssembly);
-		serverSize = Module1.amg(pb);
+		serverSize = Module1.getServerCount(pb);
 		radioButtonVPNType = new RadioButton[vpnTypeSize];
 		buttonStart = new Button();
 		buttonStop = new Button();
@@ -362,7 +362,7 @@ public partial class MainForm : Form
 
 	private unsafe void closeVPN()
 	{
-		if (Module1.amb(pb) == 0)
+		if (Module1.hangUp(pb) == 0)
 		{
 			buttonStart.Enabled = true;
 			labelStatusMessage.Text = CONNECTED;
@@ -381,7 +381,7 @@ public partial class MainForm : Form
 		labelStatusMessage.ForeColor = foreColor5;
 	}
 
-	private unsafe void MarshalString(string s, bm* os)
+	private unsafe void MarshalString(string s, basic_string* os)
 	{
 		IntPtr intPtr = Marshal.StringToHGlobalAnsi(s);
 		sbyte* ptr = (sbyte*)intPtr.ToPointer();
@@ -395,7 +395,7 @@ public partial class MainForm : Form
 			while (*ptr2 != 0);
 		}
 		uint num = (uint)(ptr2 - ptr);
-		Module1.zq(os, ptr, num);
+		Module1.assign(os, ptr, num);
 		IntPtr hglobal = new IntPtr((void*)ptr);
 		Marshal.FreeHGlobal(hglobal);
 	}

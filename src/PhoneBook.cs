@@ -27,7 +27,7 @@ internal static partial class Module1
 	}
 
 	// std::string::assign of a managed string, as MarshalString does
-	internal unsafe static bm* assign(bm* s, string value)
+	internal unsafe static basic_string* assign(basic_string* s, string value)
 	{
 		IntPtr intPtr = Marshal.StringToHGlobalAnsi(value);
 		sbyte* ptr = (sbyte*)intPtr.ToPointer();
@@ -36,7 +36,7 @@ internal static partial class Module1
 		{
 			num++;
 		}
-		zq(s, ptr, num);
+		assign(s, ptr, num);
 		Marshal.FreeHGlobal(intPtr);
 		return s;
 	}
@@ -60,19 +60,19 @@ internal static partial class Module1
 	}
 
 	// PhoneBook::getServerCount()
-	internal unsafe static int amg(PhoneBook* _this)
+	internal unsafe static int getServerCount(PhoneBook* _this)
 	{
 		return serverList().Length;
 	}
 
 	// PhoneBook::getServerName(int)
-	internal unsafe static bm* serverName(PhoneBook* _this, bm* result, int index)
+	internal unsafe static basic_string* getServerName(PhoneBook* _this, basic_string* result, int index)
 	{
 		return assign(result, serverList()[index].Split(',')[0].Trim());
 	}
 
 	// PhoneBook::dial(int, int, std::string, std::string): writes Ixrovex.pbk and runs rasdial
-	internal unsafe static int dial(PhoneBook* _this, int vpnType, int server, bm* userName, bm* password)
+	internal unsafe static int dial(PhoneBook* _this, int vpnType, int server, basic_string* userName, basic_string* password)
 	{
 		string pbk = besideProgram("Ixrovex.pbk");
 		File.WriteAllText(pbk, "[Ixrovex]\r\nMEDIA=rastapi\r\nType=2\r\nPhoneNumber=" + serverList()[server].Split(',')[1].Trim() + "\r\nVpnStrategy=" + vpnStrategies[vpnType] + "\r\n");
@@ -81,7 +81,7 @@ internal static partial class Module1
 	}
 
 	// PhoneBook::hangUp(): nonzero when nothing stays connected
-	internal unsafe static int amb(PhoneBook* _this)
+	internal unsafe static int hangUp(PhoneBook* _this)
 	{
 		if (_this->connected != 0)
 		{

@@ -1,11 +1,11 @@
 // Stand-in for the C runtime and the C++ standard library that the native half links:
-// std::string as std.bm, its assign as Module1.zq, exit and _time64.
+// std::string as std.basic_string with its assign, exit and _time64.
 using System;
 using System.Runtime.InteropServices;
 
 namespace std
 {
-	internal struct bm
+	internal struct basic_string
 	{
 		internal unsafe sbyte* _Ptr;
 
@@ -16,7 +16,7 @@ namespace std
 internal static partial class Module1
 {
 	// std::string::assign(const char*, size_t): copies the bytes, the caller keeps its own buffer
-	internal unsafe static std.bm* zq(std.bm* _this, sbyte* ptr, uint count)
+	internal unsafe static std.basic_string* assign(std.basic_string* _this, sbyte* ptr, uint count)
 	{
 		sbyte* copy = (sbyte*)Marshal.AllocHGlobal((int)count + 1).ToPointer();
 		Buffer.MemoryCopy(ptr, copy, count, count);
@@ -31,7 +31,7 @@ internal static partial class Module1
 	}
 
 	// std::string::c_str(), read back as a managed string (the reverse of MarshalString)
-	internal unsafe static string c_str(std.bm* _this)
+	internal unsafe static string c_str(std.basic_string* _this)
 	{
 		return (_this->_Ptr == null) ? "" : Marshal.PtrToStringAnsi(new IntPtr(_this->_Ptr), (int)_this->_Mysize);
 	}
