@@ -183,7 +183,6 @@ public partial class MainForm : Form
 		groupBoxUserInfo.Text = "步驟三";
 		groupBoxUserInfo.Font = font;
 		groupBoxUserInfo.ForeColor = Color.Blue;
-		new Font(timesNewRomanFontFamily, 12f, FontStyle.Regular, GraphicsUnit.Pixel);
 		labelUserName = new Label();
 		labelUserName.BorderStyle = BorderStyle.None;
 		labelUserName.Text = "使用者名稱:";
@@ -338,8 +337,7 @@ public partial class MainForm : Form
 	private void buttonStop_MouseDown(object A_0, MouseEventArgs A_1)
 	{
 		labelStatusMessage.Text = DISCONNECTING;
-		Color foreColor = Color.Blue;
-		labelStatusMessage.ForeColor = foreColor;
+		labelStatusMessage.ForeColor = Color.Blue;
 	}
 
 	private void buttonExit_Click(object A_0, EventArgs A_1)
@@ -352,7 +350,6 @@ public partial class MainForm : Form
 	{
 		DnsForm dnsForm = new DnsForm();
 		dnsForm.ShowDialog(this);
-		_ = dnsForm.DialogResult;
 	}
 
 	private string[] getVpnTypeObjectArray()
@@ -366,19 +363,17 @@ public partial class MainForm : Form
 		{
 			buttonStart.Enabled = true;
 			labelStatusMessage.Text = CONNECTED;
-			Color foreColor = Color.Green;
-			labelStatusMessage.ForeColor = foreColor;
+			labelStatusMessage.ForeColor = Color.Green;
 			return;
 		}
 		buttonStart.Enabled = true;
-		Color foreColor2 = (buttonStart.ForeColor = Color.Black);
+		buttonStart.ForeColor = Color.Black;
 		buttonStop.Enabled = false;
-		Color foreColor3 = (buttonStop.ForeColor = Color.Gray);
+		buttonStop.ForeColor = Color.Gray;
 		buttonActiveDnsForm.Enabled = true;
-		Color foreColor4 = (buttonActiveDnsForm.ForeColor = Color.Black);
+		buttonActiveDnsForm.ForeColor = Color.Black;
 		labelStatusMessage.Text = DISCONNECTED;
-		Color foreColor5 = Color.Black;
-		labelStatusMessage.ForeColor = foreColor5;
+		labelStatusMessage.ForeColor = Color.Black;
 	}
 
 	private unsafe void MarshalString(string s, basic_string* os)
@@ -396,8 +391,7 @@ public partial class MainForm : Form
 		}
 		uint num = (uint)(ptr2 - ptr);
 		Module1.assign(os, ptr, num);
-		IntPtr hglobal = new IntPtr((void*)ptr);
-		Marshal.FreeHGlobal(hglobal);
+		Marshal.FreeHGlobal(intPtr);
 	}
 
 	private unsafe ArrayList initRandomList(int size)
@@ -409,7 +403,7 @@ public partial class MainForm : Form
 		{
 			do
 			{
-				arrayList.Add(Convert.ToInt32(num));
+				arrayList.Add(num);
 				num++;
 			}
 			while (num < size);
