@@ -114,14 +114,14 @@ public partial class MainForm : Form
 		labelStatusTitle = new Label();
 		labelStatusMessage = new Label();
 		labelSoftwareVersion = new Label();
-		Font font = new Font(timesNewRomanFontFamily, 13f, FontStyle.Bold, GraphicsUnit.Pixel);
-		Font font2 = new Font(timesNewRomanFontFamily, 13f, FontStyle.Regular, GraphicsUnit.Pixel);
+		Font groupFont = new Font(timesNewRomanFontFamily, 13f, FontStyle.Bold, GraphicsUnit.Pixel);
+		Font choiceFont = new Font(timesNewRomanFontFamily, 13f, FontStyle.Regular, GraphicsUnit.Pixel);
 		groupBoxVPNType = new GroupBox
 		{
 			Size = new Size(130, 120),
 			Location = new Point(2, 0),
 			Text = "步驟一",
-			Font = font,
+			Font = groupFont,
 			ForeColor = Color.Blue
 		};
 		labelStep1.BorderStyle = BorderStyle.None;
@@ -135,17 +135,17 @@ public partial class MainForm : Form
 		int num = 0;
 		if (0 < vpnTypeSize)
 		{
-			int num2 = 35;
+			int y = 35;
 			do
 			{
 				radioButtonVPNType[num] = new RadioButton();
-				radioButtonVPNType[num].Location = new Point(30, num2);
+				radioButtonVPNType[num].Location = new Point(30, y);
 				radioButtonVPNType[num].Size = new Size(90, 20);
 				radioButtonVPNType[num].Text = vpnTypeObjectArray[num];
-				radioButtonVPNType[num].Font = font2;
+				radioButtonVPNType[num].Font = choiceFont;
 				radioButtonVPNType[num].ForeColor = Color.Black;
 				num++;
-				num2 += 30;
+				y += 30;
 			}
 			while (num < vpnTypeSize);
 		}
@@ -156,7 +156,7 @@ public partial class MainForm : Form
 		groupBoxServer.Size = new Size(130, 120);
 		groupBoxServer.Location = new Point(2, 122);
 		groupBoxServer.Text = "步驟二";
-		groupBoxServer.Font = font;
+		groupBoxServer.Font = groupFont;
 		groupBoxServer.ForeColor = Color.Blue;
 		labelStep2.BorderStyle = BorderStyle.None;
 		labelStep2.Text = "(任選一台伺服器)";
@@ -170,7 +170,7 @@ public partial class MainForm : Form
 		comboBoxServer = new ComboBox();
 		comboBoxServer.Location = new Point(5, 55);
 		comboBoxServer.Size = new Size(120, 35);
-		comboBoxServer.Font = font2;
+		comboBoxServer.Font = choiceFont;
 		comboBoxServer.ForeColor = Color.Black;
 		comboBoxServer.DataSource = randomServerData;
 		comboBoxServer.DisplayMember = "pServerName";
@@ -181,7 +181,7 @@ public partial class MainForm : Form
 		groupBoxUserInfo.Size = new Size(200, 100);
 		groupBoxUserInfo.Location = new Point(134, 0);
 		groupBoxUserInfo.Text = "步驟三";
-		groupBoxUserInfo.Font = font;
+		groupBoxUserInfo.Font = groupFont;
 		groupBoxUserInfo.ForeColor = Color.Blue;
 		labelUserName = new Label();
 		labelUserName.BorderStyle = BorderStyle.None;
@@ -225,15 +225,15 @@ public partial class MainForm : Form
 		groupBoxButton.Size = new Size(200, 92);
 		groupBoxButton.Location = new Point(134, 100);
 		groupBoxButton.Text = "步驟四";
-		groupBoxButton.Font = font;
+		groupBoxButton.Font = groupFont;
 		groupBoxButton.ForeColor = Color.Blue;
-		Font font3 = new Font(timesNewRomanFontFamily, 11f, FontStyle.Regular);
+		Font buttonFont = new Font(timesNewRomanFontFamily, 11f, FontStyle.Regular);
 		buttonStart.Location = new Point(58, 7);
 		buttonStart.Size = new Size(82, 35);
 		buttonStart.Name = "buttonStart";
 		buttonStart.TabIndex = 3;
 		buttonStart.Text = "連接";
-		buttonStart.Font = font3;
+		buttonStart.Font = buttonFont;
 		buttonStart.ForeColor = Color.Black;
 		buttonStart.Click += buttonStart_Click;
 		buttonStart.ImageAlign = ContentAlignment.MiddleLeft;
@@ -244,7 +244,7 @@ public partial class MainForm : Form
 		buttonStop.Name = "buttonStop";
 		buttonStop.TabIndex = 3;
 		buttonStop.Text = "斷開";
-		buttonStop.Font = font3;
+		buttonStop.Font = buttonFont;
 		buttonStop.ForeColor = Color.Black;
 		buttonStop.Enabled = false;
 		buttonStop.Click += buttonStop_Click;
@@ -257,7 +257,7 @@ public partial class MainForm : Form
 		buttonExit.Size = new Size(105, 35);
 		buttonExit.Name = "buttonExit";
 		buttonExit.Text = "離開程式";
-		buttonExit.Font = font3;
+		buttonExit.Font = buttonFont;
 		buttonExit.ForeColor = Color.Black;
 		buttonExit.Click += buttonExit_Click;
 		buttonExit.ImageAlign = ContentAlignment.MiddleLeft;
@@ -270,35 +270,35 @@ public partial class MainForm : Form
 		groupBoxTool.Size = new Size(200, 48);
 		groupBoxTool.Location = new Point(134, 194);
 		groupBoxTool.Text = "工具";
-		groupBoxTool.Font = font;
+		groupBoxTool.Font = groupFont;
 		groupBoxTool.ForeColor = Color.Blue;
 		buttonActiveDnsForm.Location = new Point(45, 9);
 		buttonActiveDnsForm.Size = new Size(115, 35);
 		buttonActiveDnsForm.Name = "buttonActiveDnsForm";
 		buttonActiveDnsForm.Text = "更改DNS";
-		buttonActiveDnsForm.Font = font3;
+		buttonActiveDnsForm.Font = buttonFont;
 		buttonActiveDnsForm.ForeColor = Color.Black;
 		buttonActiveDnsForm.Click += buttonActiveDnsForm_Click;
 		buttonActiveDnsForm.ImageAlign = ContentAlignment.MiddleLeft;
 		buttonActiveDnsForm.Image = (Bitmap)resourceManager.GetObject("tool");
 		buttonActiveDnsForm.TextAlign = ContentAlignment.MiddleRight;
 		groupBoxTool.Controls.Add(buttonActiveDnsForm);
-		Font font4 = new Font(timesNewRomanFontFamily, 16f, FontStyle.Bold, GraphicsUnit.Pixel);
+		Font statusTitleFont = new Font(timesNewRomanFontFamily, 16f, FontStyle.Bold, GraphicsUnit.Pixel);
 		labelStatusTitle.BorderStyle = BorderStyle.None;
 		labelStatusTitle.Text = "狀態 : ";
 		labelStatusTitle.UseMnemonic = true;
 		labelStatusTitle.TextAlign = ContentAlignment.TopRight;
 		labelStatusTitle.Location = new Point(2, 244);
 		labelStatusTitle.Size = new Size(60, 40);
-		labelStatusTitle.Font = font4;
-		Font font5 = new Font(timesNewRomanFontFamily, 16f, FontStyle.Regular, GraphicsUnit.Pixel);
+		labelStatusTitle.Font = statusTitleFont;
+		Font statusMessageFont = new Font(timesNewRomanFontFamily, 16f, FontStyle.Regular, GraphicsUnit.Pixel);
 		labelStatusMessage.BorderStyle = BorderStyle.None;
 		labelStatusMessage.Text = DISCONNECTED;
 		labelStatusMessage.UseMnemonic = true;
 		labelStatusMessage.TextAlign = ContentAlignment.TopLeft;
 		labelStatusMessage.Location = new Point(64, 245);
 		labelStatusMessage.Size = new Size(150, 20);
-		labelStatusMessage.Font = font5;
+		labelStatusMessage.Font = statusMessageFont;
 		labelStatusMessage.ForeColor = Color.Black;
 		labelSoftwareVersion.BorderStyle = BorderStyle.None;
 		labelSoftwareVersion.Text = "版本 : V" + string.Format("{0:F1}", currentVersion);
@@ -396,33 +396,33 @@ public partial class MainForm : Form
 
 	private unsafe ArrayList initRandomList(int size)
 	{
-		ArrayList arrayList = new ArrayList();
-		ArrayList arrayList2 = new ArrayList();
+		ArrayList indexList = new ArrayList();
+		ArrayList randomList = new ArrayList();
 		int num = 0;
 		if (0 < size)
 		{
 			do
 			{
-				arrayList.Add(num);
+				indexList.Add(num);
 				num++;
 			}
 			while (num < size);
 		}
 		Random random = new Random((int)Module1._time64(null));
-		int num2 = size;
+		int remaining = size;
 		if (size > 1)
 		{
 			do
 			{
-				int index = random.Next(0, num2);
-				arrayList2.Add(arrayList[index]);
-				arrayList.RemoveAt(index);
-				num2--;
+				int index = random.Next(0, remaining);
+				randomList.Add(indexList[index]);
+				indexList.RemoveAt(index);
+				remaining--;
 			}
-			while (num2 > 1);
+			while (remaining > 1);
 		}
-		arrayList2.Add(arrayList[0]);
-		return arrayList2;
+		randomList.Add(indexList[0]);
+		return randomList;
 	}
 
 	internal static MainForm GetInstance
